@@ -1771,9 +1771,27 @@ namespace UapkiClient {
             }
         }
         
+        public static string Sign_StatusNotSigned {
+            get {
+                return ResourceManager.GetString("Sign_StatusNotSigned", resourceCulture);
+            }
+        }
+        
         public static string Sign_StatusSigned {
             get {
                 return ResourceManager.GetString("Sign_StatusSigned", resourceCulture);
+            }
+        }
+        
+        public static string Sign_StatusSignedByYou {
+            get {
+                return ResourceManager.GetString("Sign_StatusSignedByYou", resourceCulture);
+            }
+        }
+        
+        public static string Sign_StatusTooBig {
+            get {
+                return ResourceManager.GetString("Sign_StatusTooBig", resourceCulture);
             }
         }
         

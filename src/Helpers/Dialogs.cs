@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using UapkiClient.ViewModels;
 using UapkiClient.Views;
-using UapkiNet.Uapki;
+using static UapkiNet.Uapki;
 
 namespace UapkiClient.Helpers;
 

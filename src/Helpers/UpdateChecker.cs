@@ -58,7 +58,7 @@ internal static class UpdateChecker
             client.Timeout = TimeSpan.FromSeconds(10);
 
             await using Stream stream = await client.GetStreamAsync(updateUrl);
-            UpdateInfo? upd = await JsonSerializer.DeserializeAsync(stream, Json.jsonCtx.UpdateInfo);
+            UpdateInfo? upd = await JsonSerializer.DeserializeAsync(stream, JsonHelper.jsonCtx.UpdateInfo);
             if (upd is null || string.IsNullOrWhiteSpace(upd.Version))
             {
                 return;

@@ -1,5 +1,5 @@
 using UapkiClient.Helpers;
-using UapkiNet.Uapki;
+using static UapkiNet.Uapki;
 using Avalonia.Controls;
 
 namespace UapkiClient.ViewModels {

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using UapkiClient.Helpers;
 using UapkiNet;
+using UapkiClient.ViewModels.Actions;
 using static UapkiNet.Uapki;
 
 namespace UapkiClient.ViewModels

@@ -62,22 +62,22 @@ public class SignFilesViewModel : BaseViewModel
         // selected.
         for (int i = 0; i < _signAlgos.Count; i++)
         {
-            if (key.Key?.KeyAlgo == UapkiNet.Uapki.KeyAlgo.DSTU4145 && _signAlgos[i] == SignAlgo.DSTU4145WithGOST34311 &&
+            if (key.Key?.KeyAlgo == UapkiNet.Uapki.KeyAlgo.Dstu4145 && _signAlgos[i] == SignAlgo.DSTU4145WithGOST34311 &&
                 key.Key.KeyParam <= KeyParam.DSTU4145_M431 ||
-                key.Key?.KeyAlgo == UapkiNet.Uapki.KeyAlgo.DSTU4145 && _signAlgos[i] == SignAlgo.DSTU4145WithGOST34311 &&
+                key.Key?.KeyAlgo == UapkiNet.Uapki.KeyAlgo.Dstu4145 && _signAlgos[i] == SignAlgo.DSTU4145WithGOST34311 &&
                 key.Key.KeyParam >= KeyParam.DSTU4145_M257 && key.Key.KeyParam <= KeyParam.DSTU4145_M509 ||
-                key.Key?.KeyAlgo == UapkiNet.Uapki.KeyAlgo.DSTU4145 && _signAlgos[i] == SignAlgo.DSTU4145WithGOST34311 &&
+                key.Key?.KeyAlgo == UapkiNet.Uapki.KeyAlgo.Dstu4145 && _signAlgos[i] == SignAlgo.DSTU4145WithGOST34311 &&
                 key.Key.KeyParam >= KeyParam.DSTU4145_M571)
             {
                 _selectedSignAlgo = _signAlgos[i];
                 break;
             }
-            else if (key.Key?.KeyAlgo == UapkiNet.Uapki.KeyAlgo.ECDSA && _signAlgos[i] == SignAlgo.ECDSAWithSHA256)
+            else if (key.Key?.KeyAlgo == UapkiNet.Uapki.KeyAlgo.Ecdsa && _signAlgos[i] == SignAlgo.ECDSAWithSHA256)
             {
                 _selectedSignAlgo = _signAlgos[i];
                 break;
             }
-            else if (key.Key?.KeyAlgo == UapkiNet.Uapki.KeyAlgo.RSA && _signAlgos[i] == SignAlgo.RSAWithSHA256)
+            else if (key.Key?.KeyAlgo == UapkiNet.Uapki.KeyAlgo.Rsa && _signAlgos[i] == SignAlgo.RSAWithSHA256)
             {
                 _selectedSignAlgo = _signAlgos[i];
                 break;

@@ -6,7 +6,7 @@ using Avalonia.Input;
 using Avalonia.Controls;
 using Avalonia.Utilities;
 using UapkiClient.ViewModels;
-using UapkiNet.Uapki;
+using static UapkiNet.Uapki;
 
 
 namespace UapkiClient.Views {

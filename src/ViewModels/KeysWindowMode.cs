@@ -1,0 +1,7 @@
+namespace UapkiClient.ViewModels.Actions;
+
+public enum KeysWindowMode
+{
+    View,
+    Select,
+}

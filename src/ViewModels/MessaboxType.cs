@@ -1,0 +1,10 @@
+namespace UapkiClient.ViewModels;
+
+public enum MessaboxType
+{
+    Info,
+    Notification,
+    Warning,
+    Error,
+    Question,
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace UapkiNet;
+
+/// <summary>A library failure the user should read: its message says what went wrong.</summary>
+public class UapkiException : Exception
+{
+    public UapkiException(string message) : base(message) { }
+    public UapkiException(string message, Exception inner) : base(message, inner) { }
+}
