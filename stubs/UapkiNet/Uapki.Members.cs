@@ -5,22 +5,7 @@ namespace UapkiNet;
 
 public static partial class Uapki
 {
-    // Certificates
-    public static List<CertificateShortInfo> GetCertsShortInfoList(bool onStorage = false) => throw NotYet("Certificate list");
-    public static CertificateInfo GetCertInfo(string certId) => throw NotYet("Certificate details");
-    public static AddedCert? ImportCert(byte[] data, bool onStorage, bool permanent) => throw NotYet("Certificate import");
-    public static int ImportCertBundle(byte[] data, bool onStorage = false, bool permanent = true) => throw NotYet("Certificate bundle import");
-    public static byte[]? GetCert(string certId) => throw NotYet("Certificate export");
-    public static List<string> GetCerts(bool onStorage, List<string> keyIds) => throw NotYet("Certificate search");
-    public static void RemoveCert(string certId, bool onStorage, bool permanent) => throw NotYet("Certificate removal");
     public static Task<byte[]?> Cmp(List<string> servers, List<string> keyIds) => throw NotYet("CMP search");
-    public static CertStatus VerifyCert(string certId, bool byOcsp) => throw NotYet("Certificate check");
-
-    // CRLs
-    public static void ImportCrl(byte[] data, bool permanent) => throw NotYet("CRL import");
-    public static List<CrlInfo> GetAllCrls(bool permanent) => throw NotYet("CRL list");
-    public static CrlInfo GetCrlInfo(string crlId, bool permanent) => throw NotYet("CRL details");
-    public static void RemoveCrl(string crlId, bool permanent) => throw NotYet("CRL removal");
 
     // Key storage
     public static OpenedStorage? OpenedKeyStorage { get; private set; }

@@ -14,6 +14,7 @@ public static partial class Uapki
     public static void Init(Config config)
     {
         _config = config;
+        LoadTrustedCerts();
     }
 
     public static class UapkiInfo

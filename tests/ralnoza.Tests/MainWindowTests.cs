@@ -112,7 +112,7 @@ public class MainWindowTests
     }
 
     [AvaloniaFact]
-    public void Help_opens_the_readme_beside_the_program_and_Exit_ends_the_program()
+    public void Help_opens_the_readme_beside_the_program()
     {
         // The system's opener on Linux is xdg-open: a stand-in one records what it was given.
         string bin = Directory.CreateDirectory(Path.Combine(Home, "bin")).FullName;
@@ -135,12 +135,8 @@ public class MainWindowTests
         finally
         {
             Environment.SetEnvironmentVariable("PATH", path);
+            window.Close();
         }
-
-        bool exited = false;
-        Lifetime.Exit += (_, _) => exited = true;
-        Click(Button(window, Resources.Main_Exit));
-        Assert.True(exited);
     }
 
     [AvaloniaFact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -26,6 +27,13 @@ public static class TestApp
     /// <summary>The desktop lifetime each test's App starts with; it is never run, so its windows stay headless.</summary>
     public static ClassicDesktopStyleApplicationLifetime Lifetime = new();
 
+    /// <summary>Only an explicit shutdown ends the tests' lifetimes: closing a test's last window does not.</summary>
+    private static ClassicDesktopStyleApplicationLifetime NewLifetime()
+    {
+        Lifetime.Dispose();
+        return new() { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+    }
+
     public static AppBuilder BuildAvaloniaApp()
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, "config"));
@@ -33,7 +41,7 @@ public static class TestApp
         return AppBuilder.Configure<App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
             .AfterPlatformServicesSetup(b =>
                 // What SetupWithLifetime does; the headless session sets up each test's App itself.
-                typeof(AppBuilder).GetField("_lifetime", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(b, Lifetime = new()));
+                typeof(AppBuilder).GetField("_lifetime", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(b, Lifetime = NewLifetime()));
     }
 
     public static void WriteUserJson(string json)
@@ -41,6 +49,49 @@ public static class TestApp
         Directory.CreateDirectory(Path.GetDirectoryName(UserJson)!);
         File.WriteAllText(UserJson, json);
     }
+
+    /// <summary>
+    /// Starts the program as a user would, with fresh certificate and CRL caches, offline unless
+    /// asked otherwise; returns its main window, shown.
+    /// </summary>
+    public static Window StartProgram(bool offline = true, string extra = "")
+    {
+        string caches = Directory.CreateDirectory(Path.Combine(Home, "caches", Guid.NewGuid().ToString("N"))).FullName;
+        WriteUserJson($$"""{"language":"en","theme":"light","offline":{{(offline ? "true" : "false")}},"certsCacheDir":"{{caches}}/certs","crlsCacheDir":"{{caches}}/crls"{{extra}}}""");
+        Application.Current!.OnFrameworkInitializationCompleted();
+        var main = Lifetime.MainWindow!;
+        main.Show();
+        return main;
+    }
+
+    /// <summary>Writes the data to a file in a fresh folder, as a user's file to import.</summary>
+    public static string SaveFile(string name, byte[] data)
+    {
+        string path = Path.Combine(Directory.CreateDirectory(Path.Combine(Home, "files", Guid.NewGuid().ToString("N"))).FullName, name);
+        File.WriteAllBytes(path, data);
+        return path;
+    }
+
+    /// <summary>Drops files on a window the way its drop handler hands them to the view model.</summary>
+    public static void Drop(Window window, params string[] paths)
+    {
+        var files = paths.Select(p => window.StorageProvider.TryGetFileFromPathAsync(new Uri(p)).GetAwaiter().GetResult()!).ToList();
+        var target = window.FindControl<ContentControl>("DragDropContent")!;
+        target.Content = files;
+        target.Content = null;
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    /// <summary>Windows opened since the last call, owned or not (message boxes without an owner).</summary>
+    public static List<Window> Opened { get; } = [];
+
+    static TestApp()
+    {
+        Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => Opened.Add(w));
+    }
+
+    public static string Text(Window window) =>
+        string.Join("\n", window.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text));
 
     /// <summary>The button whose content, or text inside it, is this caption.</summary>
     public static Button Button(Window window, string caption) =>
