@@ -93,7 +93,7 @@ namespace UapkiClient.ViewModels
         {
             var filter = new List<FilePickerFileType>
             {
-                new(Resources.Dlg_KeyFilesFilter) { Patterns = ["*.p12", "*.pfx"] },
+                new(Resources.Dlg_KeyFilesFilter) { Patterns = ["*.dat"] },
                 FilePickerFileTypes.All,
             };
             string? path;
@@ -103,7 +103,7 @@ namespace UapkiClient.ViewModels
                 {
                     Title = Resources.Dlg_KeyFile,
                     FileTypeChoices = filter,
-                    DefaultExtension = "p12",
+                    DefaultExtension = "dat",
                     ShowOverwritePrompt = false,
                 });
                 path = file?.TryGetLocalPath();
@@ -140,7 +140,8 @@ namespace UapkiClient.ViewModels
             }
             catch (UapkiException e)
             {
-                await Dialogs.ShowWindowMessageBox(owner, Resources.Msg_CryptoLibError, e.Message, MessaboxType.Error);
+                await Dialogs.ShowWindowMessageBox(owner, Resources.Msg_CryptoLibError,
+                    e.IsWrongPassword ? Resources.Msg_WrongPasswordOrCorrupted : e.Message, MessaboxType.Error);
             }
             catch (Exception e)
             {

@@ -29,6 +29,8 @@ public static partial class Uapki
         public bool Offline { get; set; }
         public bool ValidationByCrl { get; set; }
         public ProxyConfig? Proxy { get; set; }
+        /// <summary>The folder of the software token's key files.</summary>
+        public string? TokenDir { get; set; }
 
         public class CertCacheConfig
         {

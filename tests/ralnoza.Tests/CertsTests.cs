@@ -156,12 +156,7 @@ public class CertsTests
         Click(Button(window, Resources.Certs_BtnView));
         var details = Owned<CertificateDetailsWindow>(window);
         Click(Button(details, Resources.CertDetails_BtnVerifyCrl));
-        for (int i = 0; i < 100 && details.OwnedWindows.Count == 0; i++)
-        {
-            System.Threading.Thread.Sleep(20);
-            Dispatcher.UIThread.RunJobs();
-        }
-        var box = Owned<MessageBoxWindow>(details);
+        var box = WaitFor<MessageBoxWindow>(details);
         string text = box.Title + "\n" + Text(box);
         box.Close();
         details.Close();

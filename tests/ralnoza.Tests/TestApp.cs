@@ -64,6 +64,22 @@ public static class TestApp
         return main;
     }
 
+    /// <summary>Runs the UI's jobs until the window of this type is open, for work done off the UI thread.</summary>
+    public static T WaitFor<T>(Window owner) where T : Window
+    {
+        Until(() => owner.OwnedWindows.OfType<T>().Any(w => w.IsVisible));
+        return owner.OwnedWindows.OfType<T>().Last(w => w.IsVisible);
+    }
+
+    public static void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 600 && !done(); i++)
+        {
+            System.Threading.Thread.Sleep(20);
+            Dispatcher.UIThread.RunJobs();
+        }
+    }
+
     /// <summary>Writes the data to a file in a fresh folder, as a user's file to import.</summary>
     public static string SaveFile(string name, byte[] data)
     {
