@@ -5,8 +5,6 @@ namespace UapkiNet;
 
 public static partial class Uapki
 {
-    public static Task<byte[]?> Cmp(List<string> servers, List<string> keyIds) => throw NotYet("CMP search");
-
     public static OpenedStorage? OpenedKeyStorage { get; private set; }
     public static SelectedKeyInfo? SelectedKey { get; private set; }
 

@@ -25,12 +25,9 @@ public class MainWindowTests
     public void Start_opens_the_main_window_in_the_language_and_theme_of_user_json()
     {
         WriteUserJson("""{"language":"uk","theme":"dark"}""");
-        Application.Current!.OnFrameworkInitializationCompleted();
-
-        // The program's start made its main window with its view model; it is shown here.
-        var window = Assert.IsType<MainWindow>(Lifetime.MainWindow);
+        // The program's start makes its main window with its view model.
+        var window = Assert.IsType<MainWindow>(Restart());
         Assert.IsType<MainWindowViewModel>(window.DataContext);
-        window.Show();
 
         Assert.Equal(ThemeVariant.Dark, window.ActualThemeVariant);
         Assert.Equal("avares://ralnoza/Assets/banner_dark.svg", window.GetVisualDescendants().OfType<Avalonia.Svg.Skia.Svg>().First().Path);
@@ -44,9 +41,7 @@ public class MainWindowTests
     public void Settings_save_writes_user_json_and_later_windows_follow_it_while_cancel_writes_nothing()
     {
         WriteUserJson("""{"language":"en","theme":"light"}""");
-        Application.Current!.OnFrameworkInitializationCompleted();
-        var main = Lifetime.MainWindow!;
-        main.Show();
+        var main = Restart();
 
         Click(Button(main, Resources.Main_Settings));
         var cancelled = Owned<ParametersWindow>(main);

@@ -58,6 +58,13 @@ public static class TestApp
     {
         string caches = Directory.CreateDirectory(Path.Combine(Home, "caches", Guid.NewGuid().ToString("N"))).FullName;
         WriteUserJson($$"""{"language":"en","theme":"light","offline":{{(offline ? "true" : "false")}},"certsCacheDir":"{{caches}}/certs","crlsCacheDir":"{{caches}}/crls"{{extra}}}""");
+        return Restart();
+    }
+
+    /// <summary>The program's start once more, in place of the main window it had.</summary>
+    public static Window Restart()
+    {
+        Lifetime.MainWindow?.Close();
         Application.Current!.OnFrameworkInitializationCompleted();
         var main = Lifetime.MainWindow!;
         main.Show();
@@ -71,9 +78,9 @@ public static class TestApp
         return owner.OwnedWindows.OfType<T>().Last(w => w.IsVisible);
     }
 
-    public static void Until(Func<bool> done)
+    public static void Until(Func<bool> done, int milliseconds = 12000)
     {
-        for (int i = 0; i < 600 && !done(); i++)
+        for (int i = 0; i < milliseconds / 20 && !done(); i++)
         {
             System.Threading.Thread.Sleep(20);
             Dispatcher.UIThread.RunJobs();
@@ -101,8 +108,19 @@ public static class TestApp
     /// <summary>Windows opened since the last call, owned or not (message boxes without an owner).</summary>
     public static List<Window> Opened { get; } = [];
 
+    /// <summary>app.json beside the program; uapki.json, which it brings along, in the working folder.</summary>
+    public static void WriteAppJson(string caCerts = "", string updateInfo = "", string cmp = "")
+    {
+        Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "app.json"),
+            $$"""{"CaCerts":"{{caCerts}}","UpdateInfo":"{{updateInfo}}","CmpServers":[{{(cmp.Length > 0 ? $"\"{cmp}\"" : "")}}]}""");
+        File.WriteAllText("uapki.json", "{}");
+    }
+
     static TestApp()
     {
+        // No test reaches past this machine: the program's online addresses point nowhere unless a test starts the stand-in CA.
+        WriteAppJson();
         Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => Opened.Add(w));
     }
 

@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Cmp;
+using Org.BouncyCastle.Asn1.X509;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Org.BouncyCastle.Crypto;
@@ -9,7 +14,7 @@ using Org.BouncyCastle.X509;
 
 namespace UapkiNet;
 
-/// <summary>The OCSP client (RFC 6960) of the certificate check.</summary>
+/// <summary>The clients of a CA's online services: OCSP (RFC 6960) and CMP certificate search.</summary>
 public static partial class Uapki
 {
     internal static bool VerifySignature(string algOid, byte[] tbs, byte[] signature, AsymmetricKeyParameter key, Func<bool> otherAlgorithm)
@@ -31,14 +36,10 @@ public static partial class Uapki
         var id = new CertificateID(CertificateID.DigestSha1, issuer, cert.SerialNumber);
         var generator = new OcspReqGenerator();
         generator.AddRequest(id);
-        var content = new ByteArrayContent(generator.Generate().GetEncoded());
-        content.Headers.ContentType = new MediaTypeHeaderValue("application/ocsp-request");
         byte[] answer;
         try
         {
-            using var response = _http.PostAsync(url, content).GetAwaiter().GetResult();
-            response.EnsureSuccessStatusCode();
-            answer = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+            answer = PostAsync(url, generator.Generate().GetEncoded(), "application/ocsp-request").GetAwaiter().GetResult();
         }
         catch (Exception e)
         {
@@ -69,5 +70,42 @@ public static partial class Uapki
                 throw new UapkiException("The OCSP responder does not know this certificate.");
         }
         return status;
+    }
+
+    /// <summary>The CMP general message (RFC 4210) asking CA servers for certificates by key id.</summary>
+    public static readonly DerObjectIdentifier CertSearchOid = new("1.3.6.1.4.1.99999.1.1");
+
+    private static async Task<byte[]> PostAsync(string url, byte[] body, string contentType)
+    {
+        var content = new ByteArrayContent(body);
+        content.Headers.ContentType = new MediaTypeHeaderValue(contentType);
+        using var response = await _http.PostAsync(url, content).ConfigureAwait(false);
+        response.EnsureSuccessStatusCode();
+        return await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+    }
+
+    /// <summary>Asks each server for the certificates of these key ids; a bundle of all found, or null.</summary>
+    public static async Task<byte[]?> Cmp(List<string> servers, List<string> keyIds)
+    {
+        var ids = new DerSequence(keyIds.Select(k => (Asn1Encodable)new DerOctetString(Convert.FromHexString(k))).ToArray());
+        var request = new PkiMessage(new PkiHeader(PkiHeader.CMP_2000, new GeneralName(new X509Name("CN=UapkiNet")), new GeneralName(new X509Name("CN=CA"))),
+            new PkiBody(PkiBody.TYPE_GEN_MSG, new GenMsgContent(new InfoTypeAndValue(CertSearchOid, ids)))).GetEncoded();
+        var found = new List<X509Certificate>();
+        foreach (string server in servers)
+        {
+            try
+            {
+                var answer = PkiMessage.GetInstance(await PostAsync(server, request, "application/pkixcmp"));
+                var itav = GenRepContent.GetInstance(answer.Body.Content).ToInfoTypeAndValueArray().FirstOrDefault(i => i.InfoType.Equals(CertSearchOid));
+                if (itav?.InfoValue is Asn1OctetString bundle)
+                    found.AddRange(new X509CertificateParser().ReadCertificates(bundle.GetOctets()));
+            }
+            catch (Exception) { }
+        }
+        if (found.Count == 0)
+            return null;
+        var generator = new Org.BouncyCastle.Cms.CmsSignedDataGenerator();
+        generator.AddCertificates(Org.BouncyCastle.Utilities.Collections.CollectionUtilities.CreateStore(found));
+        return generator.Generate(new Org.BouncyCastle.Cms.CmsProcessableByteArray([])).GetEncoded();
     }
 }
