@@ -77,9 +77,6 @@ namespace UapkiClient.Views {
             if (DataContext is not CertsListViewModel vm) return;
             if (sender is not DataGrid grid) return;
 
-            // If this isn't a multiselect dialog, we don't want to mess with SelectedCertificates
-            if (!vm.Multiselect) return;
-
             // The flag stops re-entry: setting SelectedCertificates can change the grid selection
             // and raise SelectionChanged again while this update is still running.
             _updatingSelection = true;

@@ -191,7 +191,7 @@ public sealed class Ca
         var req = TimeStampReq.GetInstance(request);
         var tstInfo = new TstInfo(Policy, req.MessageImprint, new DerInteger(NextSerial()), new Asn1GeneralizedTime(DateTime.UtcNow),
             null, null, req.Nonce, null, null);
-        var token = Cms.Sign(tstInfo.GetEncoded(), PkcsObjectIdentifiers.IdCTTstInfo, true, key, cert, [cert]);
+        var token = Cms.Sign(tstInfo.GetEncoded(), PkcsObjectIdentifiers.IdCTTstInfo, true, Cms.Signer(key), Cms.DigestOid(key), cert, [cert]);
         return new TimeStampResp(new PkiStatusInfo(0), token).GetEncoded();
     }
 

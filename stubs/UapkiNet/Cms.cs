@@ -8,6 +8,7 @@ using Org.BouncyCastle.Asn1.Nist;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
@@ -35,30 +36,29 @@ public static class Cms
     public static byte[] Digest(DerObjectIdentifier digestOid, byte[] data) =>
         digestOid.Equals(Gost34311) ? Dstu4145.Hash(data) : DigestUtilities.CalculateDigest(digestOid, data);
 
-    private static AlgorithmIdentifier SignatureAlgorithm(AsymmetricKeyParameter key) => IsDstu(key)
-        ? new AlgorithmIdentifier(Dstu4145.AlgorithmOid)
-        : key is ECKeyParameters
-            ? new AlgorithmIdentifier(Org.BouncyCastle.Asn1.X9.X9ObjectIdentifiers.ECDsaWithSha256)
-            : new AlgorithmIdentifier(PkcsObjectIdentifiers.Sha256WithRsaEncryption, DerNull.Instance);
+    /// <summary>The signature factory for a key: DSTU 4145 over GOST 34.311, or the named algorithm with SHA-256.</summary>
+    public static ISignatureFactory Signer(AsymmetricKeyParameter key, string? algorithm = null) => IsDstu(key)
+        ? new Dstu4145.SignatureFactory((ECPrivateKeyParameters)key)
+        : new Asn1SignatureFactory(algorithm ?? (key is ECKeyParameters ? "SHA256WITHECDSA" : "SHA256WITHRSA"), key);
 
-    public static byte[] RawSign(AsymmetricKeyParameter key, byte[] data)
+    public static byte[] RawSign(ISignatureFactory signer, byte[] data)
     {
-        if (IsDstu(key))
-            return Dstu4145.Sign((ECPrivateKeyParameters)key, data);
-        var signer = SignerUtilities.GetSigner(key is ECKeyParameters ? "SHA256WITHECDSA" : "SHA256WITHRSA");
-        signer.Init(true, key);
-        signer.BlockUpdate(data, 0, data.Length);
-        return signer.GenerateSignature();
+        var calculator = signer.CreateCalculator();
+        calculator.Stream.Write(data);
+        calculator.Stream.Dispose();
+        return calculator.GetResult().Collect();
     }
 
-    public static bool RawVerify(AsymmetricKeyParameter key, byte[] data, byte[] signature)
+    public static bool RawVerify(AsymmetricKeyParameter key, AlgorithmIdentifier algorithm, byte[] data, byte[] signature)
     {
-        if (IsDstu(key))
-            return Dstu4145.Verify((ECPublicKeyParameters)key, data, signature);
-        var signer = SignerUtilities.GetSigner(key is ECKeyParameters ? "SHA256WITHECDSA" : "SHA256WITHRSA");
-        signer.Init(false, key);
-        signer.BlockUpdate(data, 0, data.Length);
-        return signer.VerifySignature(signature);
+        try
+        {
+            var calculator = new Dstu4145.VerifierProvider(key).CreateVerifierFactory(algorithm).CreateCalculator();
+            calculator.Stream.Write(data);
+            calculator.Stream.Dispose();
+            return calculator.GetResult().IsVerified(signature);
+        }
+        catch (Exception) { return false; }
     }
 
     public static CmsAttribute Attribute(DerObjectIdentifier type, Asn1Encodable value) => new(type, new DerSet(value));
@@ -73,23 +73,31 @@ public static class Cms
     /// Signs content as SignedData: content type, message digest, signing time and signing certificate
     /// as signed attributes, plus any given ones; the content inside when attached.
     /// </summary>
-    public static ContentInfo Sign(byte[] content, DerObjectIdentifier contentType, bool attached,
-        AsymmetricKeyParameter key, X509Certificate cert, IEnumerable<X509Certificate> certs, IEnumerable<CmsAttribute>? signedExtra = null)
+    public static ContentInfo Sign(byte[] content, DerObjectIdentifier contentType, bool attached, ISignatureFactory signer,
+        DerObjectIdentifier digestOid, X509Certificate cert, IEnumerable<X509Certificate> certs, bool signingCertificate = true)
+        => Assemble(content, contentType, attached, digestOid, certs, [SignerInfo(content, contentType, signer, digestOid, cert, signingCertificate, null)]);
+
+    /// <summary>
+    /// One signer's SignerInfo: content type, message digest and signing time as signed attributes,
+    /// and the signing certificate when asked; the unsigned attributes the signature value calls for.
+    /// </summary>
+    public static SignerInfo SignerInfo(byte[] content, DerObjectIdentifier contentType, ISignatureFactory signer, DerObjectIdentifier digestOid,
+        X509Certificate cert, bool signingCertificate, Func<byte[], Asn1EncodableVector>? unsigned)
     {
-        var digestOid = DigestOid(key);
         var signed = new List<CmsAttribute>
         {
             Attribute(CmsAttributes.ContentType, contentType),
             Attribute(CmsAttributes.MessageDigest, new DerOctetString(Digest(digestOid, content))),
             Attribute(CmsAttributes.SigningTime, new Org.BouncyCastle.Asn1.Cms.Time(DateTime.UtcNow)),
-            SigningCertificate(cert, digestOid),
         };
-        signed.AddRange(signedExtra ?? []);
+        if (signingCertificate)
+            signed.Add(SigningCertificate(cert, digestOid));
         var signedSet = new DerSet(signed.Select(a => (Asn1Encodable)a).ToArray());
-        var signerInfo = new SignerInfo(new SignerIdentifier(new Org.BouncyCastle.Asn1.Cms.IssuerAndSerialNumber(cert.IssuerDN, cert.SerialNumber)),
-            new AlgorithmIdentifier(digestOid), signedSet, SignatureAlgorithm(key),
-            new DerOctetString(RawSign(key, signedSet.GetEncoded(Asn1Encodable.Der))), null);
-        return Assemble(content, contentType, attached, digestOid, certs, [signerInfo]);
+        byte[] signature = RawSign(signer, signedSet.GetEncoded(Asn1Encodable.Der));
+        var unsignedAttrs = unsigned?.Invoke(signature);
+        return new SignerInfo(new SignerIdentifier(new Org.BouncyCastle.Asn1.Cms.IssuerAndSerialNumber(cert.IssuerDN, cert.SerialNumber)),
+            new AlgorithmIdentifier(digestOid), signedSet, (AlgorithmIdentifier)signer.AlgorithmDetails,
+            new DerOctetString(signature), unsignedAttrs is { Count: > 0 } ? new DerSet(unsignedAttrs) : null);
     }
 
     public static ContentInfo Assemble(byte[]? content, DerObjectIdentifier contentType, bool attached, DerObjectIdentifier digestOid,

@@ -9,7 +9,6 @@ using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
@@ -253,16 +252,6 @@ public static partial class Uapki
         return KeyIdOf(PublicKeyInfo(stored));
     }
 
-    /// <summary>The signature factory of a stored key for the given algorithm, or the key's usual one.</summary>
-    private static ISignatureFactory SignatureFactory(StoredKey key, SignAlgo? algo)
-    {
-        var priv = PrivateKey(key);
-        if (key.Algo == KeyAlgo.Dstu4145)
-            return new Dstu4145.SignatureFactory((ECPrivateKeyParameters)priv);
-        string hash = (algo ?? SignAlgo.ECDSAWithSHA256).ToString()[^6..];
-        return new Asn1SignatureFactory(hash + (key.Algo == KeyAlgo.Ecdsa ? "WITHECDSA" : "WITHRSA"), priv);
-    }
-
     private static StoredKey SelectedStoredKey() =>
         SelectedKey?.Key is { } key ? FindKey(key.Id) : throw new UapkiException("No key is selected.");
 
@@ -274,7 +263,7 @@ public static partial class Uapki
         var extensions = new X509ExtensionsGenerator();
         extensions.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(usage));
         var attributes = new DerSet(new AttributePkcs(PkcsObjectIdentifiers.Pkcs9AtExtensionRequest, new DerSet(extensions.Generate())));
-        return new Pkcs10CertificationRequest(SignatureFactory(key, signAlgo), new X509Name("CN=" + key.Label), PublicKeyInfo(key), attributes).GetEncoded();
+        return new Pkcs10CertificationRequest(Cms.Signer(PrivateKey(key), signAlgo is { } algo ? AlgorithmOf(algo).Name : null), new X509Name("CN=" + key.Label), PublicKeyInfo(key), attributes).GetEncoded();
     }
 
     public static void ChangePassword(string newPassword)

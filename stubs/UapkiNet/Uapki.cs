@@ -10,10 +10,12 @@ public static partial class Uapki
 {
     private static Config _config = new();
 
-    /// <summary>Takes the configuration the program loaded; called once at start.</summary>
+    /// <summary>Takes the configuration the program loaded, forgetting what was kept for the session only.</summary>
     public static void Init(Config config)
     {
         _config = config;
+        _sessionCerts.Clear();
+        _sessionCrls.Clear();
         LoadTrustedCerts();
     }
 

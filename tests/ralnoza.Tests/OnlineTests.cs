@@ -21,7 +21,7 @@ namespace ralnoza.Tests;
 /// <summary>The program against the stand-in CA server, started on a free 127.0.0.1 port.</summary>
 public class OnlineTests
 {
-    private sealed record Stand(WebApplication App, Ca Ca, string Url, string Dir) : IDisposable
+    internal sealed record Stand(WebApplication App, Ca Ca, string Url, string Dir) : IDisposable
     {
         public void Dispose()
         {
@@ -30,7 +30,7 @@ public class OnlineTests
         }
     }
 
-    private static Stand StartCa()
+    internal static Stand StartCa()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
