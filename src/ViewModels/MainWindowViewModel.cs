@@ -72,7 +72,7 @@ public class MainWindowViewModel : BaseViewModel
             if (cert == null)
                 return false;
         }
-        Uapki.SelectKey(pairs.First(p => p.Cert.CertId == cert.CertId).Key.Id);
+        Uapki.SelectKey(pairs.First(p => p.Cert.CertId == cert.CertId).Key.Id, cert.CertId);
         return true;
     }
 

@@ -204,11 +204,12 @@ public static partial class Uapki
     private static StoredKey FindKey(string keyId) =>
         _keys.FirstOrDefault(k => KeyIdOf(PublicKeyInfo(k)) == keyId) ?? throw new UapkiException($"Key {keyId} is not in the storage.");
 
-    public static void SelectKey(string keyId)
+    /// <summary>Selects a key for signing or decrypting, with the given certificate of it, or its newest.</summary>
+    public static void SelectKey(string keyId, string? certId = null)
     {
         UpdateKeysInOpenedStorage(true);
         var key = OpenedKeyStorage!.Storage.Keys!.FirstOrDefault(k => k.Id == keyId) ?? throw new UapkiException($"Key {keyId} is not in the storage.");
-        SelectedKey = new SelectedKeyInfo { Key = key, Cert = key.Certs?.FirstOrDefault() };
+        SelectedKey = new SelectedKeyInfo { Key = key, Cert = key.Certs?.FirstOrDefault(c => certId == null || c.CertId == certId) };
     }
 
     public static void DeleteKey(Key key)

@@ -20,7 +20,7 @@ public class SignTests
     /// The program online against the stand-in CA, trusting its root, with a software token whose
     /// signing key has the certificate the CA issued for it.
     /// </summary>
-    private static (OnlineTests.Stand Ca, Window Main, Org.BouncyCastle.X509.X509Certificate Cert) Setup(bool trustRoot = true)
+    private static (OnlineTests.Stand Ca, Window Main, Org.BouncyCastle.X509.X509Certificate Cert, byte[] Csr, string Token) Setup(bool trustRoot = true)
     {
         var ca = OnlineTests.StartCa();
         var main = StartProgram(offline: false);
@@ -30,16 +30,18 @@ public class SignTests
         ConfigHelper.UapkiConfig.TokenDir = tokens;
         Uapki.Init(ConfigHelper.UapkiConfig);
         Uapki.ImportCert(ca.Ca.Root.GetEncoded(), false, true);
-        Uapki.OpenStorage(Path.Combine(tokens, "token.dat"), "secret-1", true, true);
+        string token = Path.Combine(tokens, "token.dat");
+        Uapki.OpenStorage(token, "secret-1", true, true);
         Uapki.SelectKey(Uapki.GenerateKey("SIG", "test", Uapki.KeyAlgo.Dstu4145.Oid(), Uapki.KeyParameter.DstuM257PB.Oid(), false));
-        var cert = ca.Ca.Issue(Uapki.GetCsr(Uapki.SignAlgo.Dstu4145));
+        byte[] csr = Uapki.GetCsr(Uapki.SignAlgo.Dstu4145);
+        var cert = ca.Ca.Issue(csr);
         Uapki.ImportCert(cert.GetEncoded(), true, true);
         Uapki.CloseStorage();
-        return (ca, main, cert);
+        return (ca, main, cert, csr, token);
     }
 
     /// <summary>Signs the file through the main window's Sign files, as the user sets the window.</summary>
-    private static string Sign(Window main, string file, Uapki.SignatureFormat format, bool detached)
+    private static string Sign(Window main, string file, Uapki.SignatureFormat format, bool detached, string? pickSerial = null)
     {
         Click(Button(main, Resources.Main_SignFiles));
         var dialog = Owned<OpenStorageWindow>(main);
@@ -47,6 +49,14 @@ public class SignTests
         storage.SelectedStorage = storage.Storages.Single();
         storage.Password = "secret-1";
         Click(Button(dialog, Resources.Btn_OK));
+        if (pickSerial != null)
+        {
+            // Several signing certificates: the user picks one.
+            var picker = Owned<CertsListWindow>(main);
+            var grid = picker.FindControl<DataGrid>("CertsDataGrid")!;
+            grid.SelectedItem = ((CertsListViewModel)picker.DataContext!).Certificates.Single(c => c.SerialNumber == pickSerial);
+            Click(Button(picker, Resources.Certs_BtnSelect));
+        }
         var window = Owned<SignFilesWindow>(main);
         var vm = (SignFilesViewModel)window.DataContext!;
         Drop(window, file);
@@ -78,7 +88,7 @@ public class SignTests
     [AvaloniaFact]
     public void Each_format_signs_and_verifies_with_its_time_stamp_where_it_has_one()
     {
-        var (ca, main, _) = Setup();
+        var (ca, main, _, _, _) = Setup();
         using var _ca = ca;
         foreach (var (format, detached, name) in new[] { (Uapki.SignatureFormat.CMS, true, "CMS"), (Uapki.SignatureFormat.CAdES_BES, false, "CAdES-BES"),
             (Uapki.SignatureFormat.CAdES_C, true, "CAdES-C"), (Uapki.SignatureFormat.CAdES_A, false, "CAdES-A") })
@@ -103,7 +113,7 @@ public class SignTests
     [AvaloniaFact]
     public void A_changed_file_an_untrusted_root_and_a_revoked_signer_are_reported()
     {
-        var (ca, main, cert) = Setup(trustRoot: false);
+        var (ca, main, cert, csr, token) = Setup(trustRoot: false);
         using var _ca = ca;
         string file = SaveFile("doc.txt", "Original"u8.ToArray());
         Sign(main, file, Uapki.SignatureFormat.CAdES_BES, true);
@@ -116,14 +126,20 @@ public class SignTests
 
         ca.Ca.Revoke(cert.SerialNumber);
         Assert.Equal("TOTAL-FAILED", Uapki.Verify(signature, File.ReadAllBytes(file)).SignatureInfos[0].Status);
-        string refused = Sign(main, SaveFile("other.txt", "x"u8.ToArray()), Uapki.SignatureFormat.CMS, true);
-        Assert.Contains("revoked", refused);
+        // A new certificate for the same key: signing with the revoked one is refused, with the new one done.
+        var renewed = ca.Ca.Issue(csr);
+        Uapki.OpenStorage(token, "secret-1", true, false);
+        Uapki.ImportCert(renewed.GetEncoded(), true, true);
+        Uapki.CloseStorage();
+        string serial(Org.BouncyCastle.X509.X509Certificate c) => c.SerialNumber.ToString(16).ToUpperInvariant();
+        Assert.Contains("revoked", Sign(main, SaveFile("other.txt", "x"u8.ToArray()), Uapki.SignatureFormat.CMS, true, serial(cert)));
+        Assert.Equal(string.Format(Resources.Msg_SignSuccess, 1), Sign(main, SaveFile("other.txt", "x"u8.ToArray()), Uapki.SignatureFormat.CMS, true, serial(renewed)).Split('\n').Last());
     }
 
     [AvaloniaFact]
     public void File_status_tells_not_signed_signed_by_you_and_signed_by_another()
     {
-        var (ca, main, cert) = Setup();
+        var (ca, main, cert, _, _) = Setup();
         using var _ca = ca;
         string file = SaveFile("doc.txt", "Text"u8.ToArray());
         Uapki.ImportCert(cert.GetEncoded(), false, true);
