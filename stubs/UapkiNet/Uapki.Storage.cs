@@ -48,6 +48,9 @@ public static partial class Uapki
         public byte[] Tag { get; set; } = [];
     }
 
+    public static OpenedStorage? OpenedKeyStorage { get; private set; }
+    public static SelectedKeyInfo? SelectedKey { get; private set; }
+
     private static string? _storagePath;
     private static string _password = "";
     private static bool _readWrite;

@@ -53,8 +53,6 @@ public static partial class Uapki
         }
     }
 
-    private static UapkiException NotYet(string what) => new($"{what}: not available in this build of the library yet.");
-
     public enum KeyAlgo { Dstu4145, Ecdsa, Rsa }
 
     public enum KeyParameter
