@@ -17,17 +17,6 @@ namespace UapkiNet;
 /// <summary>The clients of a CA's online services: OCSP (RFC 6960) and CMP certificate search.</summary>
 public static partial class Uapki
 {
-    internal static bool VerifySignature(string algOid, byte[] tbs, byte[] signature, AsymmetricKeyParameter key, Func<bool> otherAlgorithm)
-    {
-        try
-        {
-            return algOid == Dstu4145.AlgorithmOid.Id
-                ? key is ECPublicKeyParameters ec && Dstu4145.Verify(ec, tbs, signature)
-                : otherAlgorithm();
-        }
-        catch (Exception) { return false; }
-    }
-
     private static CertStatus CheckByOcsp(X509Certificate cert, X509Certificate issuer)
     {
         if (_config.Offline)
@@ -53,8 +42,8 @@ public static partial class Uapki
         var issuerKey = Dstu4145.PublicKey(issuer.SubjectPublicKeyInfo);
         var responder = basic.GetCerts().FirstOrDefault(c => IsSignedBy(c, issuerKey));
         var responderKey = responder != null ? Dstu4145.PublicKey(responder.SubjectPublicKeyInfo) : issuerKey;
-        bool signatureValid = VerifySignature(basic.SignatureAlgOid, basic.GetTbsResponseData(), basic.GetSignature(), responderKey,
-            () => basic.Verify(responderKey));
+        bool signatureValid = Cms.RawVerify(responderKey, new AlgorithmIdentifier(new DerObjectIdentifier(basic.SignatureAlgOid)),
+            basic.GetTbsResponseData(), basic.GetSignature());
 
         var single = basic.Responses.FirstOrDefault(r => r.GetCertID().SerialNumber.Equals(cert.SerialNumber))
             ?? throw new UapkiException("The OCSP answer does not speak of this certificate.");

@@ -106,18 +106,11 @@ public class EncryptTests
     public void Decrypt_with_a_storage_that_has_no_key_agreement_certificate_says_so()
     {
         var main = StartProgram();
-        string tokens = Directory.CreateDirectory(Path.Combine(Home, "dec-tokens", Guid.NewGuid().ToString("N"))).FullName;
-        ConfigHelper.UapkiConfig.TokenDir = tokens;
-        Uapki.Init(ConfigHelper.UapkiConfig);
-        Uapki.OpenStorage(Path.Combine(tokens, "t.dat"), "secret-1", true, true);
+        Uapki.OpenStorage(Path.Combine(UseTokenFolder(), "t.dat"), "secret-1", true, true);
         Uapki.GenerateKey("KEP", "test", Uapki.KeyAlgo.Dstu4145.Oid(), Uapki.KeyParameter.DstuM431PB.Oid(), true);
         Uapki.CloseStorage();
         Click(Button(main, Resources.Main_DecryptFiles));
-        var dialog = Owned<OpenStorageWindow>(main);
-        var vm = (OpenStorageViewModel)dialog.DataContext!;
-        vm.SelectedStorage = vm.Storages.Single();
-        vm.Password = "secret-1";
-        Click(Button(dialog, Resources.Btn_OK));
+        OpenToken(main);
         var box = Owned<MessageBoxWindow>(main);
         Assert.Contains(Resources.Msg_NoDecryptCerts, Text(box));
         box.Close();

@@ -26,9 +26,7 @@ public class SignTests
         var main = StartProgram(offline: false);
         if (trustRoot)
             ConfigHelper.UapkiConfig.CertCache!.TrustedCerts = [Convert.ToBase64String(ca.Ca.Root.GetEncoded())];
-        string tokens = Directory.CreateDirectory(Path.Combine(Home, "sign-tokens", Guid.NewGuid().ToString("N"))).FullName;
-        ConfigHelper.UapkiConfig.TokenDir = tokens;
-        Uapki.Init(ConfigHelper.UapkiConfig);
+        string tokens = UseTokenFolder();
         Uapki.ImportCert(ca.Ca.Root.GetEncoded(), false, true);
         string token = Path.Combine(tokens, "token.dat");
         Uapki.OpenStorage(token, "secret-1", true, true);
@@ -44,11 +42,7 @@ public class SignTests
     private static string Sign(Window main, string file, Uapki.SignatureFormat format, bool detached, string? pickSerial = null)
     {
         Click(Button(main, Resources.Main_SignFiles));
-        var dialog = Owned<OpenStorageWindow>(main);
-        var storage = (OpenStorageViewModel)dialog.DataContext!;
-        storage.SelectedStorage = storage.Storages.Single();
-        storage.Password = "secret-1";
-        Click(Button(dialog, Resources.Btn_OK));
+        OpenToken(main);
         if (pickSerial != null)
         {
             // Several signing certificates: the user picks one.

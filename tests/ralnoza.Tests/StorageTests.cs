@@ -24,24 +24,10 @@ public class StorageTests
     private static (Window Main, string Token) StartWithToken()
     {
         var main = StartProgram();
-        string dir = Directory.CreateDirectory(Path.Combine(Home, "tokens", System.Guid.NewGuid().ToString("N"))).FullName;
-        ConfigHelper.UapkiConfig.TokenDir = dir;
-        Uapki.Init(ConfigHelper.UapkiConfig);
-        string token = Path.Combine(dir, "token1.dat");
+        string token = Path.Combine(UseTokenFolder(), "token1.dat");
         Uapki.OpenStorage(token, Password, true, true);
         Uapki.CloseStorage();
         return (main, token);
-    }
-
-    /// <summary>Answers the storage dialog the main window's button opened: the token and the password, then OK.</summary>
-    private static OpenStorageWindow OpenToken(Window main, string password = Password)
-    {
-        var dialog = Owned<OpenStorageWindow>(main);
-        var vm = (OpenStorageViewModel)dialog.DataContext!;
-        vm.SelectedStorage = vm.Storages.Single();
-        vm.Password = password;
-        Click(Button(dialog, Resources.Btn_OK));
-        return dialog;
     }
 
     private static void RememberCsrFolder(string dir) =>

@@ -10,6 +10,8 @@ using Avalonia.Headless;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using UapkiClient;
+using Views = UapkiClient.Views;
+using ViewModels = UapkiClient.ViewModels;
 using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(ralnoza.Tests.TestApp))]
@@ -69,6 +71,26 @@ public static class TestApp
         var main = Lifetime.MainWindow!;
         main.Show();
         return main;
+    }
+
+    /// <summary>A fresh folder for the software token's key files, handed to the library as the program's setting.</summary>
+    public static string UseTokenFolder()
+    {
+        string dir = Directory.CreateDirectory(Path.Combine(Home, "tokens", Guid.NewGuid().ToString("N"))).FullName;
+        UapkiClient.Helpers.ConfigHelper.UapkiConfig.TokenDir = dir;
+        UapkiNet.Uapki.Init(UapkiClient.Helpers.ConfigHelper.UapkiConfig);
+        return dir;
+    }
+
+    /// <summary>Answers the storage dialog a main-window button opened: its one token and the password, then OK.</summary>
+    public static Views.OpenStorageWindow OpenToken(Window main, string password = "secret-1")
+    {
+        var dialog = Owned<Views.OpenStorageWindow>(main);
+        var vm = (ViewModels.OpenStorageViewModel)dialog.DataContext!;
+        vm.SelectedStorage = vm.Storages.Single();
+        vm.Password = password;
+        Click(Button(dialog, Resources.Btn_OK));
+        return dialog;
     }
 
     /// <summary>Runs the UI's jobs until the window of this type is open, for work done off the UI thread.</summary>
