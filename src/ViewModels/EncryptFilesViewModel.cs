@@ -42,12 +42,8 @@ namespace UapkiClient.ViewModels
         private IEnumerable<IStorageItem>? _droppedFiles;
         private bool _buttonOkEnabled;
 
-        /// <summary>
-        /// Expression-bodied, so each read builds a new instance; the list items and the default
-        /// selection are therefore distinct objects.
-        /// </summary>
-        private static EncryptAlgoItem AlgoKalyna => new(Resources.Encrypt_AlgoKalyna, "1.2.804.2.1.1.1.1.1.3.3.2", "1.2.804.2.1.1.1.1.3.7");
-        private static EncryptAlgoItem AlgoGost => new(Resources.Encrypt_AlgoGost, "1.2.804.2.1.1.1.1.1.1.3", "1.2.804.2.1.1.1.1.3.4");
+        private readonly EncryptAlgoItem AlgoKalyna = new(Resources.Encrypt_AlgoKalyna, "1.2.804.2.1.1.1.1.1.3.3.2", "1.2.804.2.1.1.1.1.3.7");
+        private readonly EncryptAlgoItem AlgoGost = new(Resources.Encrypt_AlgoGost, "1.2.804.2.1.1.1.1.1.1.3", "1.2.804.2.1.1.1.1.3.4");
 
         public EncryptFilesViewModel()
         {

@@ -170,13 +170,10 @@ public class MainWindowViewModel : BaseViewModel
         if (key == null)
             return;
         Uapki.SelectKey(key.Id);
-        var result = new KeyGenResult
-        {
-            genSignKey = true,
-            signKeyId = key.Id,
-            signKeyAlgo = key.KeyAlgo,
-            signKeyCsr = Uapki.GetCsr(key.KeyAlgo == KeyAlgo.Dstu4145 ? SignAlgo.Dstu4145 : null),
-        };
+        var csr = Uapki.GetCsr(key.KeyAlgo == KeyAlgo.Dstu4145 ? SignAlgo.Dstu4145 : null);
+        var result = key.KeyAgreement
+            ? new KeyGenResult { genKepKey = true, kepKeyId = key.Id, kepKeyAlgo = key.KeyAlgo, kepKeyCsr = csr }
+            : new KeyGenResult { genSignKey = true, signKeyId = key.Id, signKeyAlgo = key.KeyAlgo, signKeyCsr = csr };
         await new SaveCsrWindow { DataContext = new SaveCsrViewModel(result) }.ShowDialog(owner);
     });
 

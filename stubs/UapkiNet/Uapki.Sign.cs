@@ -213,11 +213,6 @@ public static partial class Uapki
             data.ExpectedCerts = [new ExpectedCert { Entity = "CA", KeyId = CertParser.AuthorityKeyId(cert), Issuer = CertParser.Name(cert.IssuerDN) }];
             return data;
         }
-        if (data.StatusSignature != "VALID" || data.StatusMessageDigest != "VALID")
-        {
-            data.Status = "TOTAL-FAILED";
-            return data;
-        }
         // Revocation values the signature carries are used before the caches and the network.
         var carried = Unsigned(signer, RevocationValuesOid, a => RevocationValues.GetInstance(a).GetCrlVals().Select(l => new X509Crl(l)).ToList()) ?? [];
         foreach (var crl in carried.Where(c => !Crls().Any(k => k.Id == IdOf(c.GetEncoded()))))

@@ -200,6 +200,7 @@ public static partial class Uapki
         public string Owner => Certs?.Count > 0 ? Certs[0].Subject.CN ?? "" : "";
         public string ValidUntil => Certs?.Count > 0 ? Certs[0].Validity.NotAfter.ToString("dd.MM.yyyy") : "";
         public string Purpose { get; set; } = "";
+        public bool KeyAgreement { get; set; }
         public KeyAlgo KeyAlgo { get; set; }
         public KeyParam KeyParam { get; set; }
         public string KeyAlgoDisplay => KeyAlgo.DisplayName();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using UapkiClient;
 using UapkiClient.Helpers;
 using UapkiClient.ViewModels;
@@ -35,6 +36,8 @@ public class EncryptTests
         var window = Owned<EncryptFilesWindow>(main);
         var vm = (EncryptFilesViewModel)window.DataContext!;
         Drop(window, file);
+        // The window opens with Kalyna selected in the cipher list.
+        Assert.Equal(Resources.Encrypt_AlgoKalyna, ((EncryptFilesViewModel.EncryptAlgoItem)window.GetVisualDescendants().OfType<ComboBox>().Single().SelectedItem!).DisplayName);
         vm.SelectedEncryptAlgo = vm.EncryptAlgos.Single(a => a.DisplayName == cipher);
         Click(Button(window, Resources.Encrypt_BtnEncrypt));
         var picker = Owned<CertsListWindow>(window);

@@ -116,7 +116,11 @@ public class SignTests
         Assert.StartsWith(Resources.SigDetails_StatusUntrustedRoot, Report(Uapki.Verify(signature, File.ReadAllBytes(file))));
         var changed = Uapki.Verify(signature, "Changed"u8.ToArray()).SignatureInfos[0];
         Assert.Equal(("INVALID", "VALID"), (changed.StatusMessageDigest, changed.StatusSignature));
+        // The signature is invalid, while its signer's certificate is good.
         Assert.Equal(Resources.SigDetails_StatusInvalid, SignatureDetailsViewModel.GetStatus(changed).Item1);
+        string report = Report(new Uapki.ValidationResult { SignatureInfos = [changed] });
+        Assert.Contains(Resources.SigDetails_CertStatusValid, report);
+        Assert.DoesNotContain(Resources.SigDetails_CertStatusNotValid, report);
 
         ca.Ca.Revoke(cert.SerialNumber);
         Assert.Equal("TOTAL-FAILED", Uapki.Verify(signature, File.ReadAllBytes(file)).SignatureInfos[0].Status);

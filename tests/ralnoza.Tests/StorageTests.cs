@@ -164,21 +164,30 @@ public class StorageTests
     {
         var (main, token) = StartWithToken();
         string keyId = GenerateKeys(token, 2);
-        string csrDir = Directory.CreateDirectory(Path.Combine(Home, "csr", System.Guid.NewGuid().ToString("N"))).FullName;
-        RememberCsrFolder(csrDir);
-        Click(Button(main, Resources.Main_CreateCsr));
-        OpenToken(main);
-        var keys = Owned<KeysWindow>(main);
-        var vm = (KeysViewModel)keys.DataContext!;
-        vm.SelectedKey = vm.Keys.Single(k => k.Id == keyId);
-        Click(Button(keys, Resources.KeysWindow_BtnSelect));
-        var save = Owned<SaveCsrWindow>(main);
-        Click(Button(save, Resources.Btn_Save));
-        Until(() => !save.IsVisible);
+        Uapki.OpenStorage(token, Password, true, false);
+        string kepKeyId = Uapki.GenerateKey("KEP", "test", Uapki.KeyAlgo.Dstu4145.Oid(), Uapki.KeyParameter.DstuM257PB.Oid(), true);
+        Uapki.CloseStorage();
+        // A signing key's request goes into the signing slot, a key-agreement key's into its own.
+        foreach (var (id, name, file, usage) in new[] { (keyId, "KEY1", "sign.p10", KeyUsage.DigitalSignature | KeyUsage.NonRepudiation), (kepKeyId, "KEP", "kep.p10", KeyUsage.KeyAgreement) })
+        {
+            string csrDir = Directory.CreateDirectory(Path.Combine(Home, "csr", System.Guid.NewGuid().ToString("N"))).FullName;
+            RememberCsrFolder(csrDir);
+            Click(Button(main, Resources.Main_CreateCsr));
+            OpenToken(main);
+            var keys = Owned<KeysWindow>(main);
+            var vm = (KeysViewModel)keys.DataContext!;
+            vm.SelectedKey = vm.Keys.Single(k => k.Id == id);
+            Click(Button(keys, Resources.KeysWindow_BtnSelect));
+            var save = Owned<SaveCsrWindow>(main);
+            Assert.Equal(id == kepKeyId, ((SaveCsrViewModel)save.DataContext!).HasKepKey);
+            Click(Button(save, Resources.Btn_Save));
+            Until(() => !save.IsVisible);
 
-        var csr = CheckCsr(File.ReadAllBytes(Path.Combine(csrDir, "sign.p10")), KeyUsage.DigitalSignature | KeyUsage.NonRepudiation);
-        Assert.Equal("CN=KEY1", csr.GetCertificationRequestInfo().Subject.ToString());
-        Assert.Equal(keyId, System.Convert.ToHexString(Dstu4145.Hash(csr.GetCertificationRequestInfo().SubjectPublicKeyInfo.PublicKey.GetBytes())));
+            Assert.Equal([file], Directory.GetFiles(csrDir).Select(Path.GetFileName));
+            var csr = CheckCsr(File.ReadAllBytes(Path.Combine(csrDir, file)), usage);
+            Assert.Equal("CN=" + name, csr.GetCertificationRequestInfo().Subject.ToString());
+            Assert.Equal(id, System.Convert.ToHexString(Dstu4145.Hash(csr.GetCertificationRequestInfo().SubjectPublicKeyInfo.PublicKey.GetBytes())));
+        }
     }
 
     [AvaloniaFact]
