@@ -196,7 +196,6 @@ public static partial class Uapki
                 Id = KeyIdOf(spki),
                 KeyId2 = Convert.ToHexString(SHA1.HashData(spki.PublicKey.GetBytes())),
                 Label = k.Label,
-                Purpose = k.KeyAgreement ? "Key agreement" : "Signing",
                 KeyAgreement = k.KeyAgreement,
                 KeyAlgo = k.Algo,
                 KeyParam = ParamOf(k),

@@ -199,7 +199,7 @@ public static partial class Uapki
         public string Label { get; set; } = "";
         public string Owner => Certs?.Count > 0 ? Certs[0].Subject.CN ?? "" : "";
         public string ValidUntil => Certs?.Count > 0 ? Certs[0].Validity.NotAfter.ToString("dd.MM.yyyy") : "";
-        public string Purpose { get; set; } = "";
+        public string Purpose => KeyAgreement ? "Key agreement" : "Signing";
         public bool KeyAgreement { get; set; }
         public KeyAlgo KeyAlgo { get; set; }
         public KeyParam KeyParam { get; set; }
