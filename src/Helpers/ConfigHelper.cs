@@ -78,9 +78,8 @@ namespace UapkiClient.Helpers
 
             try
             {
-                // The check is on app.json, but the file read is uapki.json relative to the
-                // working directory.
-                if (File.Exists(Path.Combine(SystemHelper.AppConfigDirectory, "app.json")))
+                // uapki.json is read relative to the working directory, when it is there.
+                if (File.Exists("uapki.json"))
                 {
                     UapkiConfig = JsonSerializer.Deserialize<Uapki.Config>(File.ReadAllText("uapki.json"), JsonHelper.jsonCtx.Config) ?? new();
                 }

@@ -38,11 +38,9 @@ namespace UapkiClient.ViewModels
             crlFields.Add(new CrlFieldView(Resources.SerialNumber, fullInfo.CrlNumberRaw));
             _crlFields = crlFields;
 
-            // The delta indicator is shown under the same FreshestCRL label as the distribution
-            // points below, so both rows can appear with one caption.
             if (fullInfo.DeltaCrlIndicatorRaw != null)
             {
-                _crlFields.Add(new CrlFieldView(Resources.FreshestCRL, fullInfo.DeltaCrlIndicatorRaw));
+                _crlFields.Add(new CrlFieldView(Resources.Crls_ColFull, fullInfo.DeltaCrlIndicatorRaw));
             }
             if (fullInfo.FreshestCRL is not null && fullInfo.FreshestCRL.Count > 0)
             {

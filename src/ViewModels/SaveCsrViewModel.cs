@@ -142,6 +142,7 @@ public class SaveCsrViewModel : BaseViewModel
         // checked again before writing.
         if (!_directorySelected || !Directory.Exists(_directoryCsr))
         {
+            _directorySelected = false;
             await OnSelectDirectoryButtonClick(c);
             // Cancelling the picker leaves _directorySelected false, so nothing is written and the
             // window stays open.
@@ -154,14 +155,20 @@ public class SaveCsrViewModel : BaseViewModel
         {
             if (_saveAsArchive)
             {
-                await SaveAsZip(c);
+                if (!await SaveAsZip(c))
+                {
+                    return;
+                }
             }
             else
             {
-                await SaveFiles(c);
+                if (!await SaveFiles(c))
+                {
+                    return;
+                }
             }
-            // SaveAsZip and WriteCsr show their own errors and do not rethrow, so this line and
-            // Close run even when a write failed.
+            // SaveAsZip and WriteCsr show their own errors; a failed write returns above and
+            // leaves the window open.
             SaveState(new SaveCsrState { Directory = _directoryCsr });
             c.Close();
         }
@@ -175,7 +182,7 @@ public class SaveCsrViewModel : BaseViewModel
     /// Writes every generated CSR into a single .zip in <see cref="DirectoryCSR"/>.
     /// Entry names follow <see cref="SignFileName"/> and <see cref="KepFileName"/>.
     /// </summary>
-    private async Task SaveAsZip(Window c)
+    private async Task<bool> SaveAsZip(Window c)
     {
         // The archive name is fixed, so each save replaces any csrs.zip already in the folder; it
         // is deleted first because ZipArchiveMode.Create expects to start a new file.
@@ -205,28 +212,32 @@ public class SaveCsrViewModel : BaseViewModel
         catch (Exception e)
         {
             await Dialogs.ShowWindowMessageBox(c, Resources.Msg_Error, e.Message, MessaboxType.Error);
+            return false;
         }
+        return true;
     }
 
-    private async Task SaveFiles(Window c)
+    private async Task<bool> SaveFiles(Window c)
     {
+        bool written = true;
         if (_generatedKeys.signKeyCsr is not null)
         {
-            await WriteCsr(
+            written = await WriteCsr(
                 c,
                 _generatedKeys.signKeyCsr,
                 Path.Combine(_directoryCsr, SanitizeFileName(_signFileName)));
         }
         if (_generatedKeys.kepKeyCsr is not null && HasKepKey)
         {
-            await WriteCsr(
+            written &= await WriteCsr(
                 c,
                 _generatedKeys.kepKeyCsr,
                 Path.Combine(_directoryCsr, SanitizeFileName(_kepFileName)));
         }
+        return written;
     }
 
-    private static async Task WriteCsr(Window c, byte[] data, string fullPath)
+    private static async Task<bool> WriteCsr(Window c, byte[] data, string fullPath)
     {
         try
         {
@@ -236,7 +247,9 @@ public class SaveCsrViewModel : BaseViewModel
         catch (Exception e)
         {
             await Dialogs.ShowWindowMessageBox(c, Resources.Msg_Error, e.Message, MessaboxType.Error);
+            return false;
         }
+        return true;
     }
 
     /// <summary>

@@ -89,6 +89,13 @@ public class MainWindowTests
         ConfigHelper.Load();
         Assert.Equal("en", ConfigHelper.UserConfig.Language);
         Assert.EndsWith("/", ConfigHelper.UapkiConfig.CrlCache!.Path);
+
+        // Started from a folder without uapki.json, the user's settings still reach the library.
+        File.Delete("uapki.json");
+        WriteUserJson("""{"language":"en","offline":true}""");
+        ConfigHelper.Load();
+        File.WriteAllText("uapki.json", "{}");
+        Assert.True(ConfigHelper.UapkiConfig.Offline);
     }
 
     [AvaloniaFact]

@@ -3,6 +3,7 @@ using System.IO.Compression;
 using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Pkcs;
@@ -82,7 +83,15 @@ public class StorageTests
             vm.SelectedRsaDisplay = Resources.KeyParam_RSA3072;
             Click(Button(keyGen, Resources.KeyGen_Generate));
             var save = WaitFor<SaveCsrWindow>(main);
-            ((SaveCsrViewModel)save.DataContext!).SaveAsArchive = scenario == Resources.KeyGen_Scenario_DstuSignAndKep;
+            var saveVm = (SaveCsrViewModel)save.DataContext!;
+            saveVm.SaveAsArchive = scenario == Resources.KeyGen_Scenario_DstuSignAndKep;
+            // A request that cannot be written (no file name), as files or in the archive, is reported and the window stays open.
+            saveVm.SignFileName = saveVm.KepFileName = "";
+            Click(Button(save, Resources.Btn_Save));
+            Owned<MessageBoxWindow>(save).Close();
+            Dispatcher.UIThread.RunJobs();
+            Assert.True(save.IsVisible);
+            (saveVm.SignFileName, saveVm.KepFileName) = ("sign.p10", "kep.p10");
             Click(Button(save, Resources.Btn_Save));
             Until(() => !save.IsVisible);
             if (scenario == Resources.KeyGen_Scenario_DstuSignAndKep)
@@ -188,6 +197,23 @@ public class StorageTests
             Assert.Equal("CN=" + name, csr.GetCertificationRequestInfo().Subject.ToString());
             Assert.Equal(id, System.Convert.ToHexString(Dstu4145.Hash(csr.GetCertificationRequestInfo().SubjectPublicKeyInfo.PublicKey.GetBytes())));
         }
+
+        // The remembered folder is gone and the folder picker is cancelled: nothing is written, no error, the window stays.
+        string gone = Directory.CreateDirectory(Path.Combine(Home, "csr", System.Guid.NewGuid().ToString("N"))).FullName;
+        RememberCsrFolder(gone);
+        Click(Button(main, Resources.Main_CreateCsr));
+        OpenToken(main);
+        var keysAgain = Owned<KeysWindow>(main);
+        var keysVm = (KeysViewModel)keysAgain.DataContext!;
+        keysVm.SelectedKey = keysVm.Keys.Single(k => k.Id == keyId);
+        Click(Button(keysAgain, Resources.KeysWindow_BtnSelect));
+        var saveAgain = Owned<SaveCsrWindow>(main);
+        Directory.Delete(gone);
+        Click(Button(saveAgain, Resources.Btn_Save));
+        Assert.True(saveAgain.IsVisible);
+        Assert.Empty(saveAgain.OwnedWindows);
+        Assert.False(Directory.Exists(gone));
+        saveAgain.Close();
     }
 
     [AvaloniaFact]

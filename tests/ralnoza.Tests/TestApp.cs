@@ -130,7 +130,7 @@ public static class TestApp
     /// <summary>Windows opened since the last call, owned or not (message boxes without an owner).</summary>
     public static List<Window> Opened { get; } = [];
 
-    /// <summary>app.json beside the program; uapki.json, which it brings along, in the working folder.</summary>
+    /// <summary>app.json beside the program and uapki.json in the working folder.</summary>
     public static void WriteAppJson(string caCerts = "", string updateInfo = "", string cmp = "")
     {
         Directory.SetCurrentDirectory(AppContext.BaseDirectory);
