@@ -176,10 +176,8 @@ public class StorageTests
         Uapki.OpenStorage(token, Password, true, false);
         string kepKeyId = Uapki.GenerateKey("KEP", "test", Uapki.KeyAlgo.Dstu4145.Oid(), Uapki.KeyParameter.DstuM257PB.Oid(), true);
         Uapki.CloseStorage();
-        // A signing key's request goes into the signing slot, a key-agreement key's into its own.
-        foreach (var (id, name, file, usage) in new[] { (keyId, "KEY1", "sign.p10", KeyUsage.DigitalSignature | KeyUsage.NonRepudiation), (kepKeyId, "KEP", "kep.p10", KeyUsage.KeyAgreement) })
+        SaveCsrWindow CreateCsr(string id, string csrDir)
         {
-            string csrDir = Directory.CreateDirectory(Path.Combine(Home, "csr", System.Guid.NewGuid().ToString("N"))).FullName;
             RememberCsrFolder(csrDir);
             Click(Button(main, Resources.Main_CreateCsr));
             OpenToken(main);
@@ -187,7 +185,13 @@ public class StorageTests
             var vm = (KeysViewModel)keys.DataContext!;
             vm.SelectedKey = vm.Keys.Single(k => k.Id == id);
             Click(Button(keys, Resources.KeysWindow_BtnSelect));
-            var save = Owned<SaveCsrWindow>(main);
+            return Owned<SaveCsrWindow>(main);
+        }
+        // A signing key's request goes into the signing slot, a key-agreement key's into its own.
+        foreach (var (id, name, file, usage) in new[] { (keyId, "KEY1", "sign.p10", KeyUsage.DigitalSignature | KeyUsage.NonRepudiation), (kepKeyId, "KEP", "kep.p10", KeyUsage.KeyAgreement) })
+        {
+            string csrDir = Directory.CreateDirectory(Path.Combine(Home, "csr", System.Guid.NewGuid().ToString("N"))).FullName;
+            var save = CreateCsr(id, csrDir);
             Assert.Equal(id == kepKeyId, ((SaveCsrViewModel)save.DataContext!).HasKepKey);
             Click(Button(save, Resources.Btn_Save));
             Until(() => !save.IsVisible);
@@ -200,14 +204,7 @@ public class StorageTests
 
         // The remembered folder is gone and the folder picker is cancelled: nothing is written, no error, the window stays.
         string gone = Directory.CreateDirectory(Path.Combine(Home, "csr", System.Guid.NewGuid().ToString("N"))).FullName;
-        RememberCsrFolder(gone);
-        Click(Button(main, Resources.Main_CreateCsr));
-        OpenToken(main);
-        var keysAgain = Owned<KeysWindow>(main);
-        var keysVm = (KeysViewModel)keysAgain.DataContext!;
-        keysVm.SelectedKey = keysVm.Keys.Single(k => k.Id == keyId);
-        Click(Button(keysAgain, Resources.KeysWindow_BtnSelect));
-        var saveAgain = Owned<SaveCsrWindow>(main);
+        var saveAgain = CreateCsr(keyId, gone);
         Directory.Delete(gone);
         Click(Button(saveAgain, Resources.Btn_Save));
         Assert.True(saveAgain.IsVisible);
