@@ -463,9 +463,9 @@ namespace UapkiClient {
             }
         }
         
-        public static string Crls_ColFull {
+        public static string Crls_ColDelta {
             get {
-                return ResourceManager.GetString("Crls_ColFull", resourceCulture);
+                return ResourceManager.GetString("Crls_ColDelta", resourceCulture);
             }
         }
         

@@ -40,7 +40,7 @@ namespace UapkiClient.ViewModels
 
             if (fullInfo.DeltaCrlIndicatorRaw != null)
             {
-                _crlFields.Add(new CrlFieldView(Resources.Crls_ColFull, fullInfo.DeltaCrlIndicatorRaw));
+                _crlFields.Add(new CrlFieldView(Resources.Crls_ColDelta, fullInfo.DeltaCrlIndicatorRaw));
             }
             if (fullInfo.FreshestCRL is not null && fullInfo.FreshestCRL.Count > 0)
             {
