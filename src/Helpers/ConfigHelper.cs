@@ -131,7 +131,7 @@ namespace UapkiClient.Helpers
         {
             try
             {
-                ThemeManager.SetGraphiteOnly(UserConfig.Theme == "dark");
+                ThemeManager.SetDarkTheme(UserConfig.Theme == "dark");
 
                 // Handle language change
                 var culture = CultureInfo.GetCultureInfo(UserConfig.Language);

@@ -23,7 +23,7 @@ public static class ThemeManager
         Window.WindowOpenedEvent.AddClassHandler<Window>(static (w, _) => { SetDarkTitleBar(w, _dark); });
     }
 
-    public static void SetGraphiteOnly(bool dark)
+    public static void SetDarkTheme(bool dark)
     {
         // Stored before the null check so windows opened later use this value even when no
         // application exists yet.

@@ -155,7 +155,7 @@ public class MainWindowViewModel : BaseViewModel
     internal Task OnRemoveKeysButtonClick(Window owner) => RunOnStorageAsync(owner, true, () =>
         new KeysWindow { DataContext = new KeysViewModel(KeysWindowMode.View) }.ShowDialog(owner));
 
-    internal Task OnChangePwdButttonClick(Window owner) => RunOnStorageAsync(owner, true, () =>
+    internal Task OnChangePwdButtonClick(Window owner) => RunOnStorageAsync(owner, true, () =>
         new ChangePasswordWindow { DataContext = new ChangePasswordViewModel() }.ShowDialog(owner));
 
     internal Task OnCreateCsrButtonClick(Window owner) => RunOnStorageAsync(owner, false, async () =>
