@@ -106,10 +106,9 @@ namespace UapkiClient.ViewModels
         /// Adds picked files, skipping paths that no longer exist or are already in the list by
         /// full path.
         /// </summary>
-        internal async Task OnAddFileButtonClick(Window c)
+        internal async Task OnAddFileButtonClick(Window window)
         {
             ObservableCollection<FileEntryViewModel> fileEntryViewModels = Files;
-            var window = c;
             var topLevel = TopLevel.GetTopLevel(window);
             var files = await topLevel!.StorageProvider.OpenFilePickerAsync(
                 new FilePickerOpenOptions
@@ -154,22 +153,21 @@ namespace UapkiClient.ViewModels
             Files.Clear();
         }
 
-        internal void OnCancelButtonClick(Window c)
+        internal void OnCancelButtonClick(Window window)
         {
-            c.Close();
+            window.Close();
         }
 
         /// <summary>
         /// Works on a snapshot of the list so edits during the awaited dialogs do not change the
         /// loop.
         /// </summary>
-        internal async Task OnEncryptButtonClick(Window c)
+        internal async Task OnEncryptButtonClick(Window window)
         {
             var fileEntries = Files.ToList();
 
             if (fileEntries.Count != 0)
             {
-                var window = c;
                 try
                 {
                     // Only certificates allowed for key agreement and not yet expired, compared in
@@ -201,7 +199,7 @@ namespace UapkiClient.ViewModels
                             }
                         }
 
-                        await Helpers.Dialogs.ShowWindowMessageBox(c, Resources.Msg_Notification,
+                        await Helpers.Dialogs.ShowWindowMessageBox(window, Resources.Msg_Notification,
                             string.Format(Resources.Msg_EncryptionSuccess, successCount), MessaboxType.Notification);
                     }
                     fileEntries = null;

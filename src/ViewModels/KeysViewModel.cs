@@ -27,9 +27,9 @@ namespace UapkiClient.ViewModels
 
         }
 
-        public KeysViewModel(KeysWindowMode c)
+        public KeysViewModel(KeysWindowMode mode)
         {
-            _mode = c;
+            _mode = mode;
             _keys = ReadKeys();
             // Preselects the first key so the primary button works without a click; with no keys,
             // SelectedKey stays null and both actions do nothing.
@@ -87,41 +87,41 @@ namespace UapkiClient.ViewModels
             ? Resources.KeysWindow_BtnDestroy
             : Resources.KeysWindow_BtnSelect;
 
-        internal void OnCancelButtonClick(Window c)
+        internal void OnCancelButtonClick(Window window)
         {
             // Closing with null tells the caller no key was chosen.
-            c.Close(null);
+            window.Close(null);
         }
 
         /// <summary>
         /// async void because it is a UI event handler; exceptions from the delete path are caught
         /// inside OnRemoveButtonClickAsync.
         /// </summary>
-        internal async void OnPrimaryButtonClick(Window c)
+        internal async void OnPrimaryButtonClick(Window window)
         {
             if (_mode == KeysWindowMode.Select)
             {
-                OnSelectButtonClick(c);
+                OnSelectButtonClick(window);
             }
             else
             {
-                await OnRemoveButtonClickAsync(c);
+                await OnRemoveButtonClickAsync(window);
             }
         }
 
-        private void OnSelectButtonClick(Window c)
+        private void OnSelectButtonClick(Window window)
         {
             if (SelectedKey is null) return;
             // The chosen key is returned as the window result.
-            c.Close(SelectedKey);
+            window.Close(SelectedKey);
         }
 
-        private async Task OnRemoveButtonClickAsync(Window c)
+        private async Task OnRemoveButtonClickAsync(Window window)
         {
             try
             {
                 if (SelectedKey is not null &&
-                    await Dialogs.ShowWindowMessageBoxYesNo(c, Resources.KeysWindow_TitleView, Resources.KeysWindow_ConfirmDelete))
+                    await Dialogs.ShowWindowMessageBoxYesNo(window, Resources.KeysWindow_TitleView, Resources.KeysWindow_ConfirmDelete))
                 {
                     UapkiNet.Uapki.DeleteKey(SelectedKey);
 
@@ -133,11 +133,11 @@ namespace UapkiClient.ViewModels
             }
             catch (UapkiException ex)
             {
-                await Dialogs.ShowWindowMessageBox(c, Resources.Msg_CryptoLibError, ex.Message, MessaboxType.Error);
+                await Dialogs.ShowWindowMessageBox(window, Resources.Msg_CryptoLibError, ex.Message, MessaboxType.Error);
             }
             catch (Exception ex)
             {
-                await Dialogs.ShowWindowMessageBox(c, Resources.Msg_Error, ex.Message, MessaboxType.Error);
+                await Dialogs.ShowWindowMessageBox(window, Resources.Msg_Error, ex.Message, MessaboxType.Error);
             }
         }
     }

@@ -44,9 +44,9 @@ public class SaveCsrViewModel : BaseViewModel
     /// <summary>
     /// Initializes a new instance of the <see cref="SaveCsrViewModel"/> class.
     /// </summary>
-    public SaveCsrViewModel(KeyGenResult c)
+    public SaveCsrViewModel(KeyGenResult generatedKeys)
     {
-        _generatedKeys = c;
+        _generatedKeys = generatedKeys;
         SaveCsrState? state = LoadState();
         // A stored folder that no longer exists is ignored, leaving the user to pick one on the
         // first save.
@@ -114,11 +114,11 @@ public class SaveCsrViewModel : BaseViewModel
 
     #region Methods
 
-    internal void OnCancelButtonClick(Window c) => c.Close();
+    internal void OnCancelButtonClick(Window window) => window.Close();
 
-    internal async Task OnSelectDirectoryButtonClick(Window c)
+    internal async Task OnSelectDirectoryButtonClick(Window window)
     {
-        IReadOnlyList<IStorageFolder> folders = await c.StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions
+        IReadOnlyList<IStorageFolder> folders = await window.StorageProvider.OpenFolderPickerAsync(new FolderPickerOpenOptions
         {
             Title = Resources.SaveCsr_DlgTitle,
             AllowMultiple = false
@@ -136,14 +136,14 @@ public class SaveCsrViewModel : BaseViewModel
         }
     }
 
-    internal async Task OnSaveButtonClick(Window c)
+    internal async Task OnSaveButtonClick(Window window)
     {
         // A remembered folder may have been removed since it was loaded, so its existence is
         // checked again before writing.
         if (!_directorySelected || !Directory.Exists(_directoryCsr))
         {
             _directorySelected = false;
-            await OnSelectDirectoryButtonClick(c);
+            await OnSelectDirectoryButtonClick(window);
             // Cancelling the picker leaves _directorySelected false, so nothing is written and the
             // window stays open.
             if (!_directorySelected)
@@ -155,14 +155,14 @@ public class SaveCsrViewModel : BaseViewModel
         {
             if (_saveAsArchive)
             {
-                if (!await SaveAsZip(c))
+                if (!await SaveAsZip(window))
                 {
                     return;
                 }
             }
             else
             {
-                if (!await SaveFiles(c))
+                if (!await SaveFiles(window))
                 {
                     return;
                 }
@@ -170,11 +170,11 @@ public class SaveCsrViewModel : BaseViewModel
             // SaveAsZip and WriteCsr show their own errors; a failed write returns above and
             // leaves the window open.
             SaveState(new SaveCsrState { Directory = _directoryCsr });
-            c.Close();
+            window.Close();
         }
         catch (Exception e)
         {
-            await Dialogs.ShowWindowMessageBox(c, Resources.Msg_Error, e.Message, MessaboxType.Error);
+            await Dialogs.ShowWindowMessageBox(window, Resources.Msg_Error, e.Message, MessaboxType.Error);
         }
     }
 
@@ -182,7 +182,7 @@ public class SaveCsrViewModel : BaseViewModel
     /// Writes every generated CSR into a single .zip in <see cref="DirectoryCSR"/>.
     /// Entry names follow <see cref="SignFileName"/> and <see cref="KepFileName"/>.
     /// </summary>
-    private async Task<bool> SaveAsZip(Window c)
+    private async Task<bool> SaveAsZip(Window window)
     {
         // The archive name is fixed, so each save replaces any csrs.zip already in the folder; it
         // is deleted first because ZipArchiveMode.Create expects to start a new file.
@@ -211,33 +211,33 @@ public class SaveCsrViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await Dialogs.ShowWindowMessageBox(c, Resources.Msg_Error, e.Message, MessaboxType.Error);
+            await Dialogs.ShowWindowMessageBox(window, Resources.Msg_Error, e.Message, MessaboxType.Error);
             return false;
         }
         return true;
     }
 
-    private async Task<bool> SaveFiles(Window c)
+    private async Task<bool> SaveFiles(Window window)
     {
         bool written = true;
         if (_generatedKeys.signKeyCsr is not null)
         {
             written = await WriteCsr(
-                c,
+                window,
                 _generatedKeys.signKeyCsr,
                 Path.Combine(_directoryCsr, SanitizeFileName(_signFileName)));
         }
         if (_generatedKeys.kepKeyCsr is not null && HasKepKey)
         {
             written &= await WriteCsr(
-                c,
+                window,
                 _generatedKeys.kepKeyCsr,
                 Path.Combine(_directoryCsr, SanitizeFileName(_kepFileName)));
         }
         return written;
     }
 
-    private static async Task<bool> WriteCsr(Window c, byte[] data, string fullPath)
+    private static async Task<bool> WriteCsr(Window window, byte[] data, string fullPath)
     {
         try
         {
@@ -246,7 +246,7 @@ public class SaveCsrViewModel : BaseViewModel
         }
         catch (Exception e)
         {
-            await Dialogs.ShowWindowMessageBox(c, Resources.Msg_Error, e.Message, MessaboxType.Error);
+            await Dialogs.ShowWindowMessageBox(window, Resources.Msg_Error, e.Message, MessaboxType.Error);
             return false;
         }
         return true;
