@@ -32,7 +32,7 @@ namespace UapkiClient.ViewModels
         private bool _certSelected;
         private bool _singleCertSelected;
 
-        public CertsListViewModel(string Caption, List<CertificateShortInfo> Certificates, bool Multiselect = false)
+        public CertsListViewModel(string caption, List<CertificateShortInfo> certificates, bool multiselect = false)
         {
             CertificateTypes = new ObservableCollection<string>
             {
@@ -44,8 +44,8 @@ namespace UapkiClient.ViewModels
                 Resources.Certs_FilterCmp
             };
 
-            _caption = Caption;
-            _multiselect = Multiselect;
+            _caption = caption;
+            _multiselect = multiselect;
             // This constructor opens a read-only picker: import, delete, drag and drop and the
             // type filter are off, and only the select button is shown.
             _readOnly = true;
@@ -53,7 +53,7 @@ namespace UapkiClient.ViewModels
             _onStorage = false;
             _searchString = "";
             _selectedFilter = Resources.Certs_FilterUsers;
-            _allCertificates = Certificates;
+            _allCertificates = certificates;
 
             _selectedCertificates = new ObservableCollection<CertificateShortInfo>();
             // Only the type filter is applied here because the search string starts empty. The
@@ -61,7 +61,7 @@ namespace UapkiClient.ViewModels
             _certificates = new ObservableCollection<CertificateShortInfo>(_allCertificates.Where(r => MatchesType(r)).ToList());
         }
 
-        public CertsListViewModel(string Caption, bool OpenKeyStorage = false)
+        public CertsListViewModel(string caption, bool openKeyStorage = false)
         {
             CertificateTypes = new ObservableCollection<string>
             {
@@ -73,16 +73,16 @@ namespace UapkiClient.ViewModels
                 Resources.Certs_FilterCmp
             };
 
-            _caption = Caption;
+            _caption = caption;
             _multiselect = true;
             // This constructor opens an editable manager over the certificates loaded from the
             // library. The storage flag decides whether they come from the opened key storage.
             _readOnly = false;
             _certSelected = false;
-            _onStorage = OpenKeyStorage;
+            _onStorage = openKeyStorage;
             _searchString = "";
             _selectedFilter = Resources.Certs_FilterUsers;
-            _allCertificates = Uapki.GetCertsShortInfoList(OpenKeyStorage);
+            _allCertificates = Uapki.GetCertsShortInfoList(openKeyStorage);
             _selectedCertificates = new ObservableCollection<CertificateShortInfo>();
             _certificates = new ObservableCollection<CertificateShortInfo>(_allCertificates.Where(f => MatchesType(f)).ToList());
         }
@@ -303,8 +303,7 @@ namespace UapkiClient.ViewModels
                         }
                         else
                         {
-                            AddedCert? r = Uapki.ImportCert(File.ReadAllBytes(path), _onStorage, true);
-                            _ = r?.IsUnique ?? false;
+                            Uapki.ImportCert(File.ReadAllBytes(path), _onStorage, true);
                         }
                     }
                     catch (UapkiException e)
@@ -383,9 +382,9 @@ namespace UapkiClient.ViewModels
 
         internal async Task OnExportButtonClick(Window owner)
         {
-            CertificateShortInfo? _crt = SelectedCertificate;
+            CertificateShortInfo? cert = SelectedCertificate;
 
-            if (_crt == null)
+            if (cert == null)
                 return;
 
             var filePicker = owner.StorageProvider;
@@ -409,7 +408,7 @@ namespace UapkiClient.ViewModels
             {
                 // A null result from GetCert is turned into an exception, so the user sees an
                 // error message instead of getting an empty file.
-                byte[] crtData = Uapki.GetCert(_crt.CertId) ?? throw new InvalidOperationException("Сертифікат не знайдено в кеші");
+                byte[] crtData = Uapki.GetCert(cert.CertId) ?? throw new InvalidOperationException("Сертифікат не знайдено в кеші");
                 File.WriteAllBytes(file.Path!.LocalPath, crtData);
             }
             catch (Exception e)

@@ -14,7 +14,7 @@ public class ParametersViewModel : BaseViewModel
 {
     private string _selectedLanguage;
     private string _selectedTheme;
-    private bool _useNedp;
+    private bool _offline;
     private bool _useCrlOnly;
     private bool _useDeltaCrl;
     private bool _findCerts;
@@ -41,7 +41,7 @@ public class ParametersViewModel : BaseViewModel
         var config = ConfigHelper.UserConfig;
         _selectedLanguage = LangToDisplay(config.Language);
         _selectedTheme = ThemeToDisplay(config.Theme);
-        _useNedp = config.Offline;
+        _offline = config.Offline;
         _useCrlOnly = config.ValidateByCrlOnly;
         _useDeltaCrl = config.UseDeltaCrl;
         _findCerts = config.SearchCertsByCmp;
@@ -69,8 +69,8 @@ public class ParametersViewModel : BaseViewModel
 
     public bool Offline
     {
-        get => _useNedp;
-        set => SetProperty(ref _useNedp, value);
+        get => _offline;
+        set => SetProperty(ref _offline, value);
     }
 
     public bool ValidateByCrlOnly
@@ -155,7 +155,6 @@ public class ParametersViewModel : BaseViewModel
         ConfigHelper.UserConfig.CertsCacheDir = CertsCacheDir;
         ConfigHelper.UserConfig.CrlsCacheDir = CrlsCacheDir;
         ConfigHelper.UserConfig.CmpServers = CmpServers;
-        ConfigHelper.UserConfig.TrustedSites = TrustedSites;
         ConfigHelper.SaveUserConfig();
         ConfigHelper.ApplyInterfaceSettings();
         window.Close();

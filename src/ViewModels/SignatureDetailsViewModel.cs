@@ -250,16 +250,16 @@ namespace UapkiClient.ViewModels
                 sb.AppendLine();
                 sb.AppendLine(Resources.SigDetails_MissingCrls);
 
-                foreach (var cert in data.ExpectedCrls)
+                foreach (var crl in data.ExpectedCrls)
                 {
-                    if (cert.Issuer is not null)
+                    if (crl.Issuer is not null)
                     {
-                        sb.AppendLine(string.Format(Resources.SigDetails_MissingCrlIssuer, cert.Issuer.CN));
+                        sb.AppendLine(string.Format(Resources.SigDetails_MissingCrlIssuer, crl.Issuer.CN));
                     }
 
-                    if (!string.IsNullOrEmpty(cert.Url))
+                    if (!string.IsNullOrEmpty(crl.Url))
                     {
-                        sb.AppendLine(string.Format(Resources.SigDetails_MissingCrlUrl, cert.Url));
+                        sb.AppendLine(string.Format(Resources.SigDetails_MissingCrlUrl, crl.Url));
                     }
                 }
             }
