@@ -12,7 +12,7 @@ namespace UapkiClient.ViewModels {
         /// Both strings are built once here; the version appears only where the resource text holds
         /// a {0} placeholder.
         /// </summary>
-        public AboutViewModel() : base() {
+        public AboutViewModel() {
             Version = string.Format(Resources.About_Version, ProgramVersion.Version);
             UapkiVersion = string.Format(Resources.About_UapkiVersion, UapkiInfo.Version);
         }

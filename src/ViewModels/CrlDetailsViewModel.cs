@@ -30,13 +30,12 @@ namespace UapkiClient.ViewModels
             // for any displayed field.
             var fullInfo = Uapki.GetCrlInfo(crlInfo.CrlId, true);
 
-            var crlFields = new ObservableCollection<CrlFieldView>();
-            crlFields.Add(new CrlFieldView(Resources.Issuer, fullInfo.Issuer.AsString));
-            crlFields.Add(new CrlFieldView(Resources.IssuerKeyId, fullInfo.AuthorityKeyId));
-            crlFields.Add(new CrlFieldView(Resources.NotBefore, fullInfo.ThisUpdate.ToString("dd.MM.yyyy HH:mm:ss") + " UTC"));
-            crlFields.Add(new CrlFieldView(Resources.NotAfter, fullInfo.NextUpdate.ToString("dd.MM.yyyy HH:mm:ss") + " UTC"));
-            crlFields.Add(new CrlFieldView(Resources.SerialNumber, fullInfo.CrlNumberRaw));
-            _crlFields = crlFields;
+            _crlFields = new ObservableCollection<CrlFieldView>();
+            _crlFields.Add(new CrlFieldView(Resources.Issuer, fullInfo.Issuer.AsString));
+            _crlFields.Add(new CrlFieldView(Resources.IssuerKeyId, fullInfo.AuthorityKeyId));
+            _crlFields.Add(new CrlFieldView(Resources.NotBefore, fullInfo.ThisUpdate.ToString("dd.MM.yyyy HH:mm:ss") + " UTC"));
+            _crlFields.Add(new CrlFieldView(Resources.NotAfter, fullInfo.NextUpdate.ToString("dd.MM.yyyy HH:mm:ss") + " UTC"));
+            _crlFields.Add(new CrlFieldView(Resources.SerialNumber, fullInfo.CrlNumberRaw));
 
             if (fullInfo.DeltaCrlIndicatorRaw != null)
             {

@@ -143,7 +143,7 @@ namespace UapkiClient.ViewModels
                 fileEntries.Remove(SelectedFile);
                 // Cleared after removal so the view does not keep a reference to an item that is
                 // no longer listed.
-                SelectedFile = null!;
+                SelectedFile = null;
                 Files = fileEntries;
             }
         }
@@ -202,7 +202,6 @@ namespace UapkiClient.ViewModels
                         await Helpers.Dialogs.ShowWindowMessageBox(window, Resources.Msg_Notification,
                             string.Format(Resources.Msg_EncryptionSuccess, successCount), MessaboxType.Notification);
                     }
-                    fileEntries = null;
                 }
                 catch (UapkiException e)
                 {

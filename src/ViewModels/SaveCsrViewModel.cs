@@ -12,8 +12,7 @@ using UapkiClient.Helpers;
 namespace UapkiClient.ViewModels;
 
 /// <summary>
-/// Saves generated CSR(s) to a user-selected directory as separate files or as a ZIP archive
-/// per: 017_Сохранение_D-ключей_и_публичных_ключей_формата_PKCS_10
+/// Saves generated CSR(s) to a user-selected directory as separate files or as a ZIP archive.
 /// </summary>
 public class SaveCsrViewModel : BaseViewModel
 {

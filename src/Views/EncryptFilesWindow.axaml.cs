@@ -22,9 +22,7 @@ public partial class EncryptFilesWindow : Window
         // Only drags that carry files get the copy effect; other drags are left unhandled.
         if (e is DragEventArgs drag && drag.DataTransfer.Contains(DataFormat.File))
         {
-#pragma warning disable CS0618 // Type or member is obsolete
             drag.DragEffects = DragDropEffects.Copy;
-#pragma warning restore CS0618 // Type or member is obsolete
             e.Handled = true;
         }
     }
