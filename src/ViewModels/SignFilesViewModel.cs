@@ -147,20 +147,20 @@ public class SignFilesViewModel : BaseViewModel
                 return;
             }
 
-            ObservableCollection<FileEntryViewModel> droppedFilesViewModel = Files;
+            ObservableCollection<FileEntryViewModel> fileEntries = Files;
             foreach (IStorageItem file in value)
             {
                 // Items without a local path (null) or that are not existing files, such as
                 // folders, fail File.Exists and are skipped.
                 string? filePath = file.TryGetLocalPath();
-                if(File.Exists(filePath) && !CheckFileDuplicate(filePath, droppedFilesViewModel))
+                if(File.Exists(filePath) && !CheckFileDuplicate(filePath, fileEntries))
                 {
                     // Dropped files are added without a signing status, unlike files picked
                     // through the dialog.
-                    droppedFilesViewModel.Add(new(new(filePath)));
+                    fileEntries.Add(new(new(filePath)));
                 }
             }
-            Files = droppedFilesViewModel;
+            Files = fileEntries;
         }
     }
 
@@ -169,7 +169,7 @@ public class SignFilesViewModel : BaseViewModel
     internal async Task OnAddFileButtonClick(Window owner)
     {
         // Appends to the current list rather than replacing it, so earlier picks are kept.
-        ObservableCollection<FileEntryViewModel> tempRes = Files;
+        ObservableCollection<FileEntryViewModel> fileEntries = Files;
         IReadOnlyList<IStorageFile>? files = await owner.StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions
         {
             Title = Resources.Dlg_SelectFilesToSign,
@@ -185,7 +185,7 @@ public class SignFilesViewModel : BaseViewModel
         {
             foreach (string fileName in files.Select(f => f.Path.LocalPath))
             {
-                if (!File.Exists(fileName) || CheckFileDuplicate(fileName, tempRes))
+                if (!File.Exists(fileName) || CheckFileDuplicate(fileName, fileEntries))
                 {
                     continue;
                 }
@@ -216,20 +216,20 @@ public class SignFilesViewModel : BaseViewModel
                     }
                 }
 
-                tempRes.Add(fileInfo);
+                fileEntries.Add(fileInfo);
             }
         }
 
-        Files = tempRes;
+        Files = fileEntries;
     }
     internal void OnRemoveFileButtonClick()
     {
         if (SelectedFile is not null)
         {
-            ObservableCollection<FileEntryViewModel> tempRes = Files;
-            tempRes.Remove(SelectedFile);
+            ObservableCollection<FileEntryViewModel> fileEntries = Files;
+            fileEntries.Remove(SelectedFile);
             SelectedFile = null;
-            Files = tempRes;
+            Files = fileEntries;
         }
     }
 
